@@ -1,4 +1,4 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" ValidateRequest="false" %>
 <%@ Import Namespace="System.ComponentModel" %>
 <%@ Import Namespace="System.IO" %>
 <%@ Import Namespace="System.Reflection" %>
