@@ -138,6 +138,7 @@ namespace SlideshowWebpart.Tests
         [InlineData("ListName=Pictures&ViewName=Nope", "Sharepoint View not found: Nope")]
         [InlineData("SiteName=nope&ListName=Pictures", "<br>Site not found:nope")]
         [InlineData("site=http://localhost:1/team&ListName=Photos", "<br>Site not found:http://localhost:1/team")]
+        [InlineData("ListName=Pictures/Nope", "Folder Pictures/Nope:")]
         [InlineData("ListName=Documents", "<br>'Picture Width' column not found!<br><br>'Picture Height' column not found!<br>")]
         public void ErrorMessages(string query, string message)
         {
