@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -69,17 +70,10 @@ namespace SlideshowWebpart.Tests
             for (int i = 0; i < 20 && orders.Count < 2; i++)
             {
                 string slides = ExampleHost.Slides(host.Page("ListName=Pictures&Shuffle=true"));
-                Assert.Equal("blue.png,green.png,orange.png,red.png,yellow.png", string.Join(",", Sorted(slides)));
+                Assert.Equal("blue.png,green.png,orange.png,red.png,yellow.png", string.Join(",", slides.Split(',').OrderBy(name => name)));
                 orders.Add(slides);
             }
             Assert.Equal(2, orders.Count);
-        }
-
-        private static List<string> Sorted(string slides)
-        {
-            List<string> names = new List<string>(slides.Split(','));
-            names.Sort();
-            return names;
         }
 
         [Fact]
