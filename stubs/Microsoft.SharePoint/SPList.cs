@@ -59,7 +59,7 @@ namespace Microsoft.SharePoint
 
         public SPListItemCollection GetItems(SPView view)
         {
-            return new SPListItemCollection(Walk(list, rootUrl, false).Where(view.Shows));
+            return GetItems(new SPQuery(view));
         }
 
         public SPListItemCollection GetItems(SPQuery query)
