@@ -12,6 +12,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.IO;
+using System.Text.RegularExpressions;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
@@ -317,7 +318,7 @@ namespace SlideshowWebpart
 			string suffix = "Aess" + SlideshowInstanceCounter % 100;
 			bool trace = false;
 			bool debugConn = false;
-			if(System.Web.HttpContext.Current.Request.QueryString["aetrace"]=="1")
+			if(System.Web.HttpContext.Current.Request.QueryString["aetrace"]=="1" && System.Web.HttpContext.Current.Request.IsLocal)
 			{
 				debugConn = true;
 			}
@@ -372,7 +373,7 @@ namespace SlideshowWebpart
 			}
 			int thisImageHeight = _FrameHeight;
 			if (System.Web.HttpContext.Current.Request.QueryString["ih"] != null && System.Web.HttpContext.Current.Request.QueryString["ih"] != ""){
-				thisImageHeight = int.Parse(System.Web.HttpContext.Current.Request.QueryString["ih"]);
+				if (!int.TryParse(System.Web.HttpContext.Current.Request.QueryString["ih"], out thisImageHeight)) thisImageHeight = _FrameHeight;
 			}
 
 			int MajorVersion = Microsoft.SharePoint.Administration.SPFarm.Local.BuildVersion.Major;
@@ -381,11 +382,11 @@ namespace SlideshowWebpart
 			if (debugConn)
 			{
 				dmp += "<li>SP Version=" + MajorVersion + "|Build=" + Sp2010BuildMin;
-				dmp = dmp + "<li>Connection value received=" + myConnField;
+				dmp = dmp + "<li>Connection value received=" + HttpUtility.HtmlEncode(myConnField);
 			}
 
-			string UA = System.Web.HttpContext.Current.Request.UserAgent.ToLower();
-			if (debugConn) dmp = dmp + "<li>UserAgent=" + UA;
+			string UA = (System.Web.HttpContext.Current.Request.UserAgent ?? "").ToLower();
+			if (debugConn) dmp = dmp + "<li>UserAgent=" + HttpUtility.HtmlEncode(UA);
 			if (MajorVersion<15 && UA.Contains("chrome/")==false){ // 2010 (Service Pack 1:14.0.6029.1000)
 				showVersionMessages = false;
 			}
@@ -589,6 +590,11 @@ namespace SlideshowWebpart
 							}
 							catch{
 								writer.Write("Sharepoint View not found: " + HttpUtility.HtmlEncode(viewName));
+								if (!String.IsNullOrEmpty(sSite))
+								{
+									if (customSite) oSite.Dispose();
+									site.Dispose();
+								}
 								return;
 							}
 						}
@@ -672,7 +678,7 @@ namespace SlideshowWebpart
 														if (debugConn) dmp = dmp + "<li>ImageWidth0=";
 														string v = "";
 													    if (item[f.Title] != null) v = item[f.Title].ToString();
-														if (debugConn) writer.Write(v);
+														if (debugConn) writer.Write(HttpUtility.HtmlEncode(v));
 														thisWidth = int.Parse(v);
 													}
 													if (f.InternalName == "ImageHeight0")
@@ -680,7 +686,7 @@ namespace SlideshowWebpart
 														if (debugConn) dmp = dmp + "<li>ImageHeight0=";
 														string v = "";
 													    if (item[f.Title] != null) v = item[f.Title].ToString();
-														if (debugConn) writer.Write(v);
+														if (debugConn) writer.Write(HttpUtility.HtmlEncode(v));
 														thisHeight = int.Parse(v);
 													}
 												}
@@ -859,6 +865,7 @@ namespace SlideshowWebpart
 									                        sLink = sLink.Substring(0, x);
 									                    }
 									                    sLink = sLink.Replace("'", "%27");
+									                    if (Regex.IsMatch(Regex.Replace(sLink, "[\\x00-\\x20]", ""), "^(?!(https?|ftp|file|mailto|news):)[a-z][a-z0-9+.-]*:", RegexOptions.IgnoreCase)) sLink = ""; // no script links
 									                }
 									            }
 									            catch (Exception ex)
@@ -881,7 +888,7 @@ namespace SlideshowWebpart
 										if (bField && item.Title != null)
 										{
 											if (String.IsNullOrEmpty(sAlt)) sAlt = item.Title;
-											sCaption = "<span class=AESScaptiontitle>" + item.Title + "</span><br>";
+											sCaption = "<span class=AESScaptiontitle>" + HttpUtility.HtmlEncode(item.Title) + "</span><br>";
 											sAlt = sAlt.Replace("'", "");
 										}
 									}
@@ -911,7 +918,7 @@ namespace SlideshowWebpart
 											{
 												if (item[descField] != null)
 												{
-													sCaption = sCaption + item[descField].ToString();
+													sCaption = sCaption + HttpUtility.HtmlEncode(item[descField].ToString());
 												}
 											}
 											catch
@@ -922,7 +929,7 @@ namespace SlideshowWebpart
                                         sCaption = sCaption.Replace("\r\n", "<br>");
                                         sCaption = sCaption.Replace("\r", "<br>");
                                         sCaption = sCaption.Replace("\n", "<br>");
-                                        sCaption = sCaption.Replace("'", "&rsquo;");
+                                        sCaption = sCaption.Replace("&#39;", "&rsquo;");
 										if (Pager)
 										{
 											sCaption = sCaption + "<p class=AESSslidenumber>[slide] of [count]</p>";
@@ -1029,25 +1036,25 @@ namespace SlideshowWebpart
 										cursor = "cursor:pointer;";
 										if (isSPFx)
 										{
-											onclick = " onclick=\"window.open('" + slideUrl + "','_blank')\"";
+											onclick = " onclick=\"window.open('" + SPHttpUtility.EcmaScriptStringLiteralEncode(slideUrl) + "','_blank')\"";
 										}
 										else if (_LinkTarget)
 										{
-											onclick = " onclick=\"SP.UI.ModalDialog.showModalDialog({url:'/_layouts/15/ZenveLin/AEPreview.aspx?url=" + slideUrl + "', title:'Details'})\"";
+											onclick = " onclick=\"SP.UI.ModalDialog.showModalDialog({url:'/_layouts/15/ZenveLin/AEPreview.aspx?url=" + HttpUtility.UrlEncode(slideUrl) + "', title:'Details'})\"";
 										}
 										else if (linkTarget)
 										{
-											onclick = " onclick=\"window.open('" + slideUrl + "','_blank')\"";
+											onclick = " onclick=\"window.open('" + SPHttpUtility.EcmaScriptStringLiteralEncode(slideUrl) + "','_blank')\"";
 										}
 										else
 										{
-											onclick = " onclick=\"window.location.href='" + slideUrl + "'\"";
+											onclick = " onclick=\"window.location.href='" + SPHttpUtility.EcmaScriptStringLiteralEncode(slideUrl) + "'\"";
 										}
 									}
-									lit = lit + "<li class='slide" + suffix + "'" + hover + " title='" + AltArr[si] + "'" + onclick + " style='" + cursor + "display:none;background-image:url(\"" + PicArr[si] + "\")'></li>";
+									lit = lit + "<li class='slide" + suffix + "'" + hover + " title='" + AltArr[si] + "'" + onclick + " style='" + cursor + "display:none;background-image:url(\"" + HttpUtility.HtmlAttributeEncode((string)PicArr[si]) + "\")'></li>";
 									if (Caption)
 									{
-										sCaptions = sCaptions + "Cap??[" + si.ToString() + "] = '" + CapArr[si] + "'\n";
+										sCaptions = sCaptions + "Cap??[" + si.ToString() + "] = '" + SPHttpUtility.EcmaScriptStringLiteralEncode((string)CapArr[si]) + "'\n";
 									}
 								}
 								lit += "</ul>";
@@ -1104,12 +1111,12 @@ namespace SlideshowWebpart
 									sPics = sPics + "Pic"+suffix+"[" + ri.ToString() + "] = '" + PicArr[ri] + "'\n";
 									sWidths = sWidths + "x"+suffix+"[" + ri.ToString() + "] = " + XArr[ri] + "\n";
 									sHeights = sHeights + "y"+suffix+"[" + ri.ToString() + "] = " + YArr[ri] + "\n";
-									sUrls = sUrls + "Url"+suffix+"[" + ri.ToString() + "] = '" + UrlArr[ri] + "'\n";
+									sUrls = sUrls + "Url"+suffix+"[" + ri.ToString() + "] = '" + SPHttpUtility.EcmaScriptStringLiteralEncode((string)UrlArr[ri]) + "'\n";
 									if (Caption)
 									{
-										sCaptions = sCaptions + "Cap"+suffix+"[" + ri.ToString() + "] = '" + CapArr[ri] + "'\n";
+										sCaptions = sCaptions + "Cap"+suffix+"[" + ri.ToString() + "] = '" + SPHttpUtility.EcmaScriptStringLiteralEncode((string)CapArr[ri]) + "'\n";
 									}
-									sAlts = sAlts + "Alt"+suffix+"[" + ri.ToString() + "] = '" + AltArr[ri] + "'\n";
+									sAlts = sAlts + "Alt"+suffix+"[" + ri.ToString() + "] = '" + SPHttpUtility.EcmaScriptStringLiteralEncode((string)AltArr[ri]) + "'\n";
 								}
 								lit = lit + "<script type=\"text/javascript\">\n";
 								lit = lit + "  var aeNetscape = (navigator.appName==\"Netscape\");\n";
@@ -1239,7 +1246,7 @@ namespace SlideshowWebpart
                                 lit = lit + "<img src='/_layouts/images/rect.gif' alt=''>&nbsp;";
 								if (MajorVersion < 15)
 								{
-									lit = lit + "<a class='ms-SPLink' href='javascript:' onClick=\"javascript:window.open('" + stmpl+ "','slideshow','toolbar=0,location=0,directories=0,status=0,menubar=0,scrollbars=0,resizable=0,width=890,height=669,top=20,left=20')\">";
+									lit = lit + "<a class='ms-SPLink' href='javascript:' onClick=\"javascript:window.open('" + SPHttpUtility.EcmaScriptStringLiteralEncode(stmpl) + "','slideshow','toolbar=0,location=0,directories=0,status=0,menubar=0,scrollbars=0,resizable=0,width=890,height=669,top=20,left=20')\">";
 								}
 								else
 								{

@@ -61,7 +61,13 @@ namespace SlideshowWebpart.Tests
         public static string Slides(string html)
         {
             return String.Join(",", Regex.Matches(html, "background-image:url\\(\"[^\"]*/([^\"/]+)\"\\)|Pic\\w+\\[\\d+\\] = '[^']*/([^'/]+)'")
-                .Cast<Match>().Select(m => m.Groups[1].Value + m.Groups[2].Value));
+                .Cast<Match>().Select(m => WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value).Replace("\\'", "'")));
+        }
+
+        /// <summary>Script text with its escapes read as the browser reads them.</summary>
+        public static string Script(string text)
+        {
+            return Regex.Replace(text, "\\\\(u([0-9a-f]{4})|.)", m => m.Groups[2].Success ? ((char)Convert.ToInt32(m.Groups[2].Value, 16)).ToString() : m.Groups[1].Value);
         }
 
         public void Dispose()

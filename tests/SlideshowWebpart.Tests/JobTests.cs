@@ -39,9 +39,11 @@ namespace SlideshowWebpart.Tests
             string html = host.Page("ListName=Pictures/Holiday&ShowCaption=true&SlideNumbers=true&CaptionCSS=color:navy");
             Assert.Matches("<div class=AESScaption id='AESSCaptionAess\\d+' style='width:320px;box-sizing:border-box;color:navy'>"
                 + "<span class=AESScaptiontitle>Beach</span><br>Yellow sand<p class=AESSslidenumber>1 of 2</p></div>", html);
-            Assert.Matches("CapAess\\d+\\[1\\] = '<span class=AESScaptiontitle>Sunset</span><br>An orange sky<p class=AESSslidenumber>2 of 2</p>'", html);
+            Assert.Matches("CapAess\\d+\\[1\\] = '<span class=AESScaptiontitle>Sunset</span><br>An orange sky<p class=AESSslidenumber>2 of 2</p>'", ExampleHost.Script(html));
             Assert.Contains("title='Beach'", html);
             Assert.DoesNotContain("<div class=AESScaption", host.Page("ListName=Pictures/Holiday"));
+            string blue = Regex.Match(host.Page("ListName=Pictures&ShowCaption=true"), "CapAess\\d+\\[2\\] = '([^']*)'").Groups[1].Value;
+            Assert.Equal("<span class=AESScaptiontitle>Blue</span><br>A wide blue picture of Tom&rsquo;s &lt;sky&gt; from \\\\server\\photos", ExampleHost.Script(blue));
         }
 
         [Fact]
@@ -60,7 +62,9 @@ namespace SlideshowWebpart.Tests
         {
             Assert.Equal("yellow.png,orange.png", ExampleHost.Slides(host.Page("ListName=Pictures/Holiday")));
             Assert.Equal("green.png", ExampleHost.Slides(host.Page("ListName=Pictures&ViewName=Tall")));
-            Assert.Equal("purple.png,gray.png", ExampleHost.Slides(host.Page("SiteName=team&ListName=Photos")));
+            string photos = host.Page("SiteName=team&ListName=Photos");
+            Assert.Equal("purple.png,Kim's office.png", ExampleHost.Slides(photos));
+            Assert.Contains("background-image:url(\"/team/Photos/Kim\\&#39;s office.png\")", photos);
         }
 
         [Fact]
@@ -81,7 +85,7 @@ namespace SlideshowWebpart.Tests
         {
             string html = host.Page("ListName=Pictures&SlideshowLink=true");
             Assert.Contains("title=' Holiday slideshow' onclick=\"SP.UI.ModalDialog.showModalDialog({url:'/_layouts/15/ZenveLin/AEPreview.aspx"
-                + "?url=/Default.aspx?ListName=Pictures/Holiday', title:'Details'})\" style='cursor:pointer;", html);
+                + "?url=%2fDefault.aspx%3fListName%3dPictures%2fHoliday%26ShowCaption%3dtrue', title:'Details'})\" style='cursor:pointer;", html);
             Assert.Contains("title='Green' style='display:none;", html);
             Assert.Matches("showModalDialog\\(\\{url:'http://127.0.0.1:\\d+/_layouts/ZenveLin/AESlideshow.aspx\\?IsDlg=1&list=[-0-9a-f]{36}&view=[-0-9a-f]{36}', "
                 + "title:'Slideshow'\\}\\)[^>]*>View slide show</a>", html);
@@ -124,6 +128,7 @@ namespace SlideshowWebpart.Tests
             string html = host.Page("ListName=Pictures&aetrace=1");
             Assert.Matches("<ul style='font:8pt Consolas;[^']*'><li>Option =<li>SP Version=16\\|Build=10337.*<li>Web URL=http://127.0.0.1:\\d+<li>List GUID=.*<li>Item=orange.png</ul>", html);
             Assert.DoesNotContain("Consolas", host.Page("ListName=Pictures"));
+            Assert.Contains("<li>Connection value received=Holiday &lt;2019&gt;", host.Page("ListName=Pictures/{filter}&aetrace=1&filter=Holiday <2019>"));
         }
 
         [Theory]

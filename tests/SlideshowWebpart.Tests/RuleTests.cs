@@ -53,22 +53,22 @@ namespace SlideshowWebpart.Tests
         [InlineData("ListName={lib}&lib=Pictures/Holiday", "yellow.png,orange.png")]
         [InlineData("ListName=Pictures/Holiday|Holiday pictures", "yellow.png,orange.png")]
         [InlineData("ListName=Documents&list=Pictures/Holiday", "yellow.png,orange.png")]
-        [InlineData("site=http://HOST/team&ListName=Photos", "purple.png,gray.png")]
+        [InlineData("site=http://HOST/team&ListName=Photos", "purple.png,Kim's office.png")]
         public void PickingThePictures(string query, string slides)
         {
             Assert.Equal(slides, ExampleHost.Slides(host.Page(query)));
         }
 
         [Theory]
-        [InlineData("LinkTarget=false", "onclick=\"window.open\\('/Default.aspx\\?ListName=Pictures/Holiday','_blank'\\)\"")]
-        [InlineData("LinkTarget=false&Options=newtab=0", "onclick=\"window.location.href='/Default.aspx\\?ListName=Pictures/Holiday'\"")]
-        [InlineData("ifr=pane1", "onclick=\"window.open\\('/Default.aspx\\?ListName=Pictures/Holiday','_blank'\\)\"")]
+        [InlineData("LinkTarget=false", "onclick=\"window.open\\('/Default.aspx\\?ListName=Pictures/Holiday&ShowCaption=true','_blank'\\)\"")]
+        [InlineData("LinkTarget=false&Options=newtab=0", "onclick=\"window.location.href='/Default.aspx\\?ListName=Pictures/Holiday&ShowCaption=true'\"")]
+        [InlineData("ifr=pane1", "onclick=\"window.open\\('/Default.aspx\\?ListName=Pictures/Holiday&ShowCaption=true','_blank'\\)\"")]
         [InlineData("Options=version=1", "function tdql1\\(\\)\\{SP.UI.ModalDialog.showModalDialog\\(\\{url:picUrlAess\\d+, title:'Details'\\}\\)\\}")]
         [InlineData("Options=version=1|dialogpopup=0", "window.open\\(picUrlAess\\d+\\)")]
         [InlineData("Options=version=1&LinkTarget=false", "window.location.href = picUrlAess\\d+")]
         public void LinkModes(string query, string pattern)
         {
-            Assert.Matches(pattern, host.Page("ListName=Pictures&" + query));
+            Assert.Matches(pattern, ExampleHost.Script(host.Page("ListName=Pictures&" + query)));
         }
 
         [Fact]
