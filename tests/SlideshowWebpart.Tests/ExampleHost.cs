@@ -61,7 +61,7 @@ namespace SlideshowWebpart.Tests
         public static string Slides(string html)
         {
             return String.Join(",", Regex.Matches(html, "background-image:url\\(\"[^\"]*/([^\"/]+)\"\\)|Pic\\w+\\[\\d+\\] = '[^']*/([^'/]+)'")
-                .Cast<Match>().Select(m => WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value).Replace("\\'", "'")));
+                .Cast<Match>().Select(m => Script(WebUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value))));
         }
 
         /// <summary>Script text with its escapes read as the browser reads them.</summary>
