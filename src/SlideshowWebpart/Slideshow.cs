@@ -387,7 +387,7 @@ namespace SlideshowWebpart
 
 			string UA = (System.Web.HttpContext.Current.Request.UserAgent ?? "").ToLower();
 			if (debugConn) dmp = dmp + "<li>UserAgent=" + HttpUtility.HtmlEncode(UA);
-			if (MajorVersion<15 && UA.Contains("chrome/")==false){ // 2010 (Service Pack 1:14.0.6029.1000)
+			if (MajorVersion<15 && !UA.Contains("chrome/")){ // 2010 (Service Pack 1:14.0.6029.1000)
 				showVersionMessages = false;
 			}
 
@@ -492,7 +492,7 @@ namespace SlideshowWebpart
 			{
 				if (!String.IsNullOrEmpty(sSite))
 				{
-					if (sSite.StartsWith("http") == true) {
+					if (sSite.StartsWith("http")) {
 						customSite = true;
 						//! SPSite will cache. In any case we clean up in the end.
 						oSite = new SPSite(sSite);
@@ -743,7 +743,7 @@ namespace SlideshowWebpart
 										if (!showVersionMessages && _CenterImage){
 											lit += "<div style='width:100%; text-align:center'><center>";
 										}
-										bool capRight = (Caption == true && _CaptionLayout == captionlayouts.right);
+										bool capRight = (Caption && _CaptionLayout == captionlayouts.right);
 										bool capTop = (_CaptionLayout == captionlayouts.top);
 										if (String.IsNullOrEmpty(frameStyle))frameStyle = "margin-top:2px; text-align:left";
 										if (!showVersionMessages && frameStyle != "none" && !Responsive)
@@ -823,7 +823,7 @@ namespace SlideshowWebpart
 												lit += "</div>";
 											}
 										}
-										if (!showVersionMessages && capRight != false)
+										if (!showVersionMessages && capRight)
 										{
 											lit += "</td></tr></table>";
 										}
@@ -1015,7 +1015,7 @@ namespace SlideshowWebpart
 								{
 									lit += "<div style='margin:0 auto;width:50%'>";
 								}
-								bool capRight = (Caption == true && _CaptionLayout == captionlayouts.right);
+								bool capRight = (Caption && _CaptionLayout == captionlayouts.right);
 								if (Caption && _CaptionLayout == captionlayouts.top)
 								{
 									lit = lit + bCaption + "</div>";
@@ -1157,7 +1157,7 @@ namespace SlideshowWebpart
 								lit = lit + "  function setPicURL"+suffix+"() {\n";
 								if (_LinkTarget)
 								{
-                                    if (MajorVersion >= 14 && useDialogs != false)
+                                    if (MajorVersion >= 14 && useDialogs)
                                     {
                                         lit = lit + "    if (picUrl"+suffix+".toLowerCase().indexOf('.pdf')>0) {\n";
                                         lit = lit + "      SP.UI.ModalDialog.showModalDialog({url:picUrl"+suffix+",title:'PDF',showMaximized:true,width:100,height:100});\n";
