@@ -964,8 +964,7 @@ namespace SlideshowWebpart
 								bCaption = bCaption.Replace("[slide]", "1").Replace("[count]", entry.ToString());
 								for (int i = 0; i < entry; i++)
 								{
-									string tmp = CapArr[i].ToString();
-									CapArr[i] = tmp.Replace("[slide]", (i + 1).ToString()).Replace("[count]", entry.ToString());
+									CapArr[i] = CapArr[i].ToString().Replace("[slide]", (i + 1).ToString()).Replace("[count]", entry.ToString());
 								}
 							}
 						}
