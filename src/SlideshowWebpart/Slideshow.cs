@@ -333,7 +333,7 @@ namespace SlideshowWebpart
 			if(String.IsNullOrEmpty(transition)) transition = "2";
 			string pageHeader = "";
 			string pageFooter = "";
-			bool showVersionMessages = true;
+			bool fadingSlideshow = true;
 			bool useDialogs = System.Configuration.ConfigurationSettings.AppSettings["AESS_DialogPopup"]!="0";
 			string descField = System.Configuration.ConfigurationSettings.AppSettings["AESS_Description"];
 			if(String.IsNullOrEmpty(descField)) descField = "Description";
@@ -364,7 +364,7 @@ namespace SlideshowWebpart
 					case "alt": altField = optionvalue; break;
 					case "header": pageHeader = optionvalue; break;
 					case "footer": pageFooter = optionvalue; break;
-					case "version": showVersionMessages = optionvalue != "1"; break;
+					case "version": fadingSlideshow = optionvalue != "1"; break;
 					case "render": imagesStyle = optionvalue; break;
 					case "newtab": linkTarget = optionvalue == "1"; break;
 					case "trace": debugConn = optionvalue == "1"; trace = optionvalue == "2"; if (trace) debugConn = true; break;
@@ -388,7 +388,7 @@ namespace SlideshowWebpart
 			string UA = (System.Web.HttpContext.Current.Request.UserAgent ?? "").ToLower();
 			if (debugConn) dmp = dmp + "<li>UserAgent=" + HttpUtility.HtmlEncode(UA);
 			if (MajorVersion<15 && !UA.Contains("chrome/")){ // 2010 (Service Pack 1:14.0.6029.1000)
-				showVersionMessages = false;
+				fadingSlideshow = false;
 			}
 
 			string licenseMessage = "";
@@ -604,7 +604,7 @@ namespace SlideshowWebpart
 								if (debugConn) dmp = dmp + "<li>Folder=" + HttpUtility.HtmlEncode(lName);
 								SPFolder f = null;
                                 string subfolder = sNames[1];
-                                int entry2 = 0;
+                                int folderIndex = 0;
                                 bool isFolder = false;
                                 foreach(SPListItem item in sList.Folders){
 									if (debugConn) dmp = dmp + "<br>searching Folder:" + item.Name;
@@ -613,11 +613,11 @@ namespace SlideshowWebpart
 										isFolder = true;
 										break;
 									}
-									entry2++;
+									folderIndex++;
 								}
 								if (isFolder)
 								{
-									f = sList.Folders[entry2].Folder;
+									f = sList.Folders[folderIndex].Folder;
 								}
 
 								SPQuery q = null;
@@ -651,7 +651,7 @@ namespace SlideshowWebpart
                         bool bHeightValue = sList.Fields.ContainsField("ImageHeight");
 						bool bHeightValue0 = sList.Fields.ContainsField("ImageHeight0");
 						if (!bHeightValue && !bHeightValue0) writer.Write("<br>'Picture Height' column not found!<br>");
-						bool bField = sList.Fields.ContainsField("Title");
+						bool bTitleField = sList.Fields.ContainsField("Title");
 						bool bDescField = sList.Fields.ContainsField(descField);
 						bool bAltField = sList.Fields.ContainsField(altField);
 						foreach (SPListItem item in items)
@@ -665,7 +665,7 @@ namespace SlideshowWebpart
 									int thisWidth = 100;
 									int thisHeight = 100;
 
-									if (!showVersionMessages)
+									if (!fadingSlideshow)
 									{
 										try
 										{
@@ -740,17 +740,17 @@ namespace SlideshowWebpart
 
 									if (entry == 0)
 									{
-										if (!showVersionMessages && _CenterImage){
+										if (!fadingSlideshow && _CenterImage){
 											lit += "<div style='width:100%; text-align:center'><center>";
 										}
 										bool capRight = (Caption && _CaptionLayout == captionlayouts.right);
 										bool capTop = (_CaptionLayout == captionlayouts.top);
 										if (String.IsNullOrEmpty(frameStyle))frameStyle = "margin-top:2px; text-align:left";
-										if (!showVersionMessages && frameStyle != "none" && !Responsive)
+										if (!fadingSlideshow && frameStyle != "none" && !Responsive)
 										{
 											lit += "<div class=AESSframe style='width:" + _FrameWidth + "px;" + frameStyle + "'>";
 									    }
-										if (!showVersionMessages){
+										if (!fadingSlideshow){
 											if (capRight)
 											{
 												lit += "<table style='width:" + _FrameWidth + "px' border=0><tr><td valign=top>";
@@ -773,7 +773,7 @@ namespace SlideshowWebpart
 											style = " style='" + style + "'";
 										}
 										string img = "<img class=AESSimage" + animate + style + " src='" + sUrl + "' name='slideshow" + suffix + "' width=" + thisWidth + " height=" + thisHeight + " border=0>";
-										if (!capTop && !showVersionMessages)
+										if (!capTop && !fadingSlideshow)
 										{
 											lit += img;
 										}
@@ -782,7 +782,7 @@ namespace SlideshowWebpart
 										if (!String.IsNullOrEmpty(_CaptionCSS))captionCSS = _CaptionCSS;
 										if (isTile) captionCSS = captionCSS + ";text-align:center;background-color:transparent";
 
-										if (!showVersionMessages)
+										if (!fadingSlideshow)
 										{
 											if (capRight)
 											{
@@ -799,12 +799,12 @@ namespace SlideshowWebpart
 											width = "width:" + width;
 											if (capRight)
 											{
-												if (showVersionMessages)
+												if (fadingSlideshow)
 												{
 													width = "height:100%;";
 												}
 											}
-											if (showVersionMessages && !capRight)
+											if (fadingSlideshow && !capRight)
 											{
 												if (_FrameWidth == 0 || isTile)
 												{
@@ -816,27 +816,27 @@ namespace SlideshowWebpart
 												}
 											}
 											bCaption = "<div class=AESScaption id='AESSCaption" + suffix + "' style='" + width + captionCSS + "'>";
-											if (!showVersionMessages)
+											if (!fadingSlideshow)
 											{
 												lit += bCaption;
 												if (iSpeed == 0)lit += "[caption]";
 												lit += "</div>";
 											}
 										}
-										if (!showVersionMessages && capRight)
+										if (!fadingSlideshow && capRight)
 										{
 											lit += "</td></tr></table>";
 										}
-										else if (capTop && !showVersionMessages)
+										else if (capTop && !fadingSlideshow)
 										{
 											lit += img;
 										}
 
-										if (!showVersionMessages && frameStyle != "none" && !Responsive)
+										if (!fadingSlideshow && frameStyle != "none" && !Responsive)
 										{
 											lit += "</div>";
 										}
-										if (!showVersionMessages && _CenterImage)
+										if (!fadingSlideshow && _CenterImage)
 										{
 											lit += "</center></div>";
 										}
@@ -885,7 +885,7 @@ namespace SlideshowWebpart
 									String sCaption = "";
 									try
 									{
-										if (bField && item.Title != null)
+										if (bTitleField && item.Title != null)
 										{
 											if (String.IsNullOrEmpty(sAlt)) sAlt = item.Title;
 											sCaption = "<span class=AESScaptiontitle>" + HttpUtility.HtmlEncode(item.Title) + "</span><br>";
@@ -941,7 +941,7 @@ namespace SlideshowWebpart
 										}
 										if (entry == 0)
 										{
-											if (showVersionMessages)
+											if (fadingSlideshow)
 											{
 												bCaption = bCaption + sCaption;
 											}
@@ -1009,7 +1009,7 @@ namespace SlideshowWebpart
 							}
 						}
 						if (items.Count > 0 && iSpeed > 0){
-							if (showVersionMessages){
+							if (fadingSlideshow){
 								if (_CenterImage)
 								{
 									lit += "<div style='margin:0 auto;width:50%'>";
