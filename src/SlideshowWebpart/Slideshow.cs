@@ -1162,7 +1162,7 @@ namespace SlideshowWebpart
                                         lit = lit + "      SP.UI.ModalDialog.showModalDialog({url:picUrl"+suffix+",title:'PDF',showMaximized:true,width:100,height:100});\n";
                                         lit = lit + "    }\n";
                                         lit = lit + "    else {\n";
-                                        lit = lit + "      function tdql1(){SP.UI.ModalDialog.showModalDialog({url:picUrl"+suffix+", title:'Details'})}tdql1();";
+                                        lit = lit + "      function openDialog(){SP.UI.ModalDialog.showModalDialog({url:picUrl"+suffix+", title:'Details'})}openDialog();";
                                         lit = lit + "    }\n";
                                     }
                                     else
@@ -1249,7 +1249,7 @@ namespace SlideshowWebpart
 								}
 								else
 								{
-									lit = lit + "<a class='ms-SPLink' onclick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + stmpl + "', title:'Slideshow'})}tdql1();\" href='#'>";
+									lit = lit + "<a class='ms-SPLink' onclick=\"javascript:function openDialog(){SP.UI.ModalDialog.showModalDialog({url:'" + stmpl + "', title:'Slideshow'})}openDialog();\" href='#'>";
 								}
 								lit = lit + startLink + "</a></td></tr></table>";
 							}

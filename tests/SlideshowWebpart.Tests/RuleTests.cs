@@ -63,7 +63,7 @@ namespace SlideshowWebpart.Tests
         [InlineData("LinkTarget=false", "onclick=\"window.open\\('/Default.aspx\\?ListName=Pictures/Holiday&ShowCaption=true','_blank'\\)\"")]
         [InlineData("LinkTarget=false&Options=newtab=0", "onclick=\"window.location.href='/Default.aspx\\?ListName=Pictures/Holiday&ShowCaption=true'\"")]
         [InlineData("ifr=pane1", "onclick=\"window.open\\('/Default.aspx\\?ListName=Pictures/Holiday&ShowCaption=true','_blank'\\)\"")]
-        [InlineData("Options=version=1", "function tdql1\\(\\)\\{SP.UI.ModalDialog.showModalDialog\\(\\{url:picUrlAess\\d+, title:'Details'\\}\\)\\}")]
+        [InlineData("Options=version=1", "function openDialog\\(\\)\\{SP.UI.ModalDialog.showModalDialog\\(\\{url:picUrlAess\\d+, title:'Details'\\}\\)\\}")]
         [InlineData("Options=version=1|dialogpopup=0", "window.open\\(picUrlAess\\d+\\)")]
         [InlineData("Options=version=1&LinkTarget=false", "window.location.href = picUrlAess\\d+")]
         public void LinkModes(string query, string pattern)
